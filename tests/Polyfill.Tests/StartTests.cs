@@ -43,6 +43,35 @@ namespace Polyfill.Tests
             Assert.Contains("bridged: Il2CppScheduleOne.Effects.Effect.set_Name", report);
         }
 
+        [Fact]
+        public void AMissingTargetLeavesItsBridgeNotBridgedAndNothingHalfBuilt()
+        {
+            var game = new Game();
+            var path = Path.Combine(game.Folder, "Assembly-CSharp.dll");
+            using (var module = ModuleDefinition.ReadModule(path, new ReaderParameters { ReadWrite = true }))
+            {
+                var eyes = module.GetType("Il2CppScheduleOne.AvatarFramework.EyeController");
+                eyes.Methods.Remove(eyes.Methods.Single(m => m.Name == "Blink"));
+                var console = module.GetType("Il2CppScheduleOne.Console");
+                console.Methods.Remove(console.Methods.Single(m => m.Name == "LogWarning"));
+                module.Write();
+            }
+
+            var report = game.Run();
+            Assert.Contains("not bridged: Il2CppScheduleOne.AvatarFramework.EyeController.ForceBlink", report);
+            Assert.Contains("not bridged: Il2CppScheduleOne.Persistence.LoadManager.ExitToMenu", report);
+            Assert.Contains("not bridged: Il2CppScheduleOne.Networking.ILobbyService.GetLobbyData", report);
+            Assert.Equal(52, Count(report, "bridged"));
+            using (var module = ModuleDefinition.ReadModule(path))
+            {
+                Assert.DoesNotContain(module.GetType("Il2CppScheduleOne.AvatarFramework.EyeController").Methods, m => m.Name == "ForceBlink");
+                Assert.Single(module.GetType("Il2CppScheduleOne.Persistence.LoadManager").Methods, m => m.Name == "ExitToMenu");
+                var service = module.GetType("Il2CppScheduleOne.Networking.ILobbyService");
+                Assert.DoesNotContain(service.Methods, m => m.Name.EndsWith("LobbyData"));
+                Assert.Empty(service.Fields);
+            }
+        }
+
         [Theory]
         [InlineData(null)]
         [InlineData("/no/such/folder")]
