@@ -127,7 +127,7 @@ namespace Polyfill.Bridges.Steps.S0_4_6f13_To_0_4_7f5
 
         // Polyfill's setter for the controller's dialogue, typed by the shadow of the conversation the
         // controller's _genericConversation getter returns.
-        static Mono.Cecil.MethodDefinition EmitSetGenericDialogue(ModuleDefinition module, TypeDefinition controller)
+        static MethodDefinition EmitSetGenericDialogue(ModuleDefinition module, TypeDefinition controller)
         {
             // The setter's value type is the return type of the controller's _genericConversation
             // getter, mapped through ShadowTypes.Shadowing. If either lookup yields null, no
@@ -142,7 +142,7 @@ namespace Polyfill.Bridges.Steps.S0_4_6f13_To_0_4_7f5
         }
 
         // SetEyeballTint(col, overrideDefault): forwards to SetEyeballColor(col, 0.115f, overrideDefault).
-        static Mono.Cecil.MethodDefinition EmitSetEyeballTint(ModuleDefinition module, TypeDefinition eyes)
+        static MethodDefinition EmitSetEyeballTint(ModuleDefinition module, TypeDefinition eyes)
         {
             // Only an instance SetEyeballColor(Color, Single, Boolean) qualifies. Any other
             // three-parameter shape makes this bridge emit nothing.
@@ -179,7 +179,7 @@ namespace Polyfill.Bridges.Steps.S0_4_6f13_To_0_4_7f5
 
         // Forwards a two-argument instance method under its old name, with the target's parameters and
         // return type.
-        internal static Mono.Cecil.MethodDefinition EmitForward2(ModuleDefinition module, TypeDefinition type,
+        internal static MethodDefinition EmitForward2(ModuleDefinition module, TypeDefinition type,
                                                                  string oldName, string target)
         {
             var into = Shapes.Method(type, target, 2);
@@ -207,7 +207,7 @@ namespace Polyfill.Bridges.Steps.S0_4_6f13_To_0_4_7f5
         }
 
         // Held setter: passes the instance and the value to the delegate in the slot, if one is there.
-        internal static Mono.Cecil.MethodDefinition EmitHeldSetter(ModuleDefinition module, TypeDefinition type, string name, TypeReference value)
+        internal static MethodDefinition EmitHeldSetter(ModuleDefinition module, TypeDefinition type, string name, TypeReference value)
         {
             if (value == null) return null;
 
@@ -247,7 +247,7 @@ namespace Polyfill.Bridges.Steps.S0_4_6f13_To_0_4_7f5
 
         // Held getter: asks the delegate in the slot for the instance's value, or returns null when the
         // slot is empty.
-        internal static Mono.Cecil.MethodDefinition EmitHeldGetter(ModuleDefinition module, TypeDefinition type, string name, TypeReference returns)
+        internal static MethodDefinition EmitHeldGetter(ModuleDefinition module, TypeDefinition type, string name, TypeReference returns)
         {
             if (returns == null) return null;
 
@@ -259,7 +259,7 @@ namespace Polyfill.Bridges.Steps.S0_4_6f13_To_0_4_7f5
             // Invoke's return type is given as Func`2's second generic parameter, the open form a
             // reference on a generic instance uses to match the declared Invoke. At run time it
             // yields object.
-            var invoke = Invoke(closed, ((GenericInstanceType)closed).ElementType.GenericParameters[1], 1);
+            var invoke = Invoke(closed, closed.ElementType.GenericParameters[1], 1);
 
             var definition = new MethodDefinition(name, MethodAttributes.Public
                 | MethodAttributes.HideBySig | MethodAttributes.SpecialName, module.ImportReference(returns));
@@ -284,7 +284,7 @@ namespace Polyfill.Bridges.Steps.S0_4_6f13_To_0_4_7f5
         }
 
         // The getter's slot, for callers outside this file.
-        internal static Mono.Cecil.FieldDefinition GetterSlot(ModuleDefinition module, TypeDefinition type, string name)
+        internal static FieldDefinition GetterSlot(ModuleDefinition module, TypeDefinition type, string name)
         {
             // Uses the same Func<object, object> type as EmitHeldGetter, so with a full prefixed
             // name this finds the field that getter created.
@@ -292,10 +292,10 @@ namespace Polyfill.Bridges.Steps.S0_4_6f13_To_0_4_7f5
         }
 
         // Same, for the getter's invoke:
-        internal static Mono.Cecil.MethodReference GetterInvoke(ModuleDefinition module)
+        internal static MethodReference GetterInvoke(ModuleDefinition module)
         {
             var closed = Closed(module, "Func", 2);
-            return Invoke(closed, ((GenericInstanceType)closed).ElementType.GenericParameters[1], 1);
+            return Invoke(closed, closed.ElementType.GenericParameters[1], 1);
         }
 
         // Polyfill's field: a public static field under the given name, reused if the type already has it.
@@ -313,7 +313,7 @@ namespace Polyfill.Bridges.Steps.S0_4_6f13_To_0_4_7f5
         }
 
         // A closed System delegate type with System.Object for each generic argument.
-        private static Mono.Cecil.TypeReference Closed(ModuleDefinition module, string name, int arity)
+        private static GenericInstanceType Closed(ModuleDefinition module, string name, int arity)
         {
             // For example, ("Func", 2) gives System.Func`2 scoped to the core library, with two
             // generic parameters so Invoke can refer to them, closed as Func<object, object>.
@@ -328,9 +328,9 @@ namespace Polyfill.Bridges.Steps.S0_4_6f13_To_0_4_7f5
 
         // The delegate's Invoke as a reference on the closed type - `returns` is what the delegate returns;
         // the parameters are the delegate's own generic parameters.
-        private static Mono.Cecil.MethodReference Invoke(TypeReference closed, TypeReference returns, int parameters)
+        private static MethodReference Invoke(GenericInstanceType closed, TypeReference returns, int parameters)
         {
-            var definition = ((GenericInstanceType)closed).ElementType;
+            var definition = closed.ElementType;
 
             // HasThis is set because Invoke is an instance method on the delegate.
             var invoke = new MethodReference("Invoke", returns, closed) { HasThis = true };
