@@ -407,15 +407,15 @@ internal sealed class Set : BridgeSet
     }
 
     /// <summary>
-    /// Builds the old four-parameter constructor. Text.Literal yields a pair whose literal method
+    /// Builds the old four-parameter constructor. Text.Literal yields a pair whose constructor
     /// belongs to the new text type, and that type's full name is how the target constructor is
     /// recognised.
     /// </summary>
     private static MethodDefinition? EmitMessage(ModuleDefinition module, TypeDefinition message)
     {
-        (MethodDefinition? text, MethodDefinition? literal) = Text.Literal(module);
-        // Without a literal method, strings cannot be wrapped, so no bridge is built.
-        if (literal == null)
+        (MethodDefinition? create, MethodDefinition? ctor) = Text.Literal(module);
+        // Without the pair, strings cannot be wrapped, so no bridge is built.
+        if (ctor == null)
         {
             return null;
         }
@@ -426,7 +426,7 @@ internal sealed class Set : BridgeSet
         foreach (MethodDefinition constructor in message.Methods)
         {
             if (constructor.IsConstructor && !constructor.IsStatic && constructor.Parameters.Count == 2
-                && constructor.Parameters[0].ParameterType.FullName == literal.DeclaringType.FullName)
+                && constructor.Parameters[0].ParameterType.FullName == ctor.DeclaringType.FullName)
             {
                 inner = constructor;
             }
@@ -457,7 +457,7 @@ internal sealed class Set : BridgeSet
         // being built.
         il.Emit(OpCodes.Ldarg_0);
         il.Emit(OpCodes.Ldarg_1);
-        Text.Wrap(module, il, (text, literal));
+        Text.Wrap(module, il, (create, ctor));
         il.Emit(OpCodes.Ldarg_2);
         il.Emit(OpCodes.Call, inner);
         il.Emit(OpCodes.Ldarg_0);
@@ -526,16 +526,16 @@ internal sealed class Set : BridgeSet
     /// </summary>
     private static MethodDefinition? EmitCreateSendable(ModuleDefinition module, TypeDefinition conversation)
     {
-        (MethodDefinition? text, MethodDefinition? literal) = Text.Literal(module);
+        (MethodDefinition? create, MethodDefinition? ctor) = Text.Literal(module);
         MethodDefinition? inner = null;
-        // With no literal, the loop is skipped and inner stays null, which ends in the null return
+        // With no pair, the loop is skipped and inner stays null, which ends in the null return
         // below.
-        if (literal != null)
+        if (ctor != null)
         {
             foreach (MethodDefinition method in conversation.Methods)
             {
                 if (method.Name == "CreateSendableMessage" && method.Parameters.Count == 1
-                    && method.Parameters[0].ParameterType.FullName == literal.DeclaringType.FullName)
+                    && method.Parameters[0].ParameterType.FullName == ctor.DeclaringType.FullName)
                 {
                     inner = method;
                 }
@@ -555,7 +555,7 @@ internal sealed class Set : BridgeSet
         ILProcessor il = bridge.Body.GetILProcessor();
         il.Emit(OpCodes.Ldarg_0);
         il.Emit(OpCodes.Ldarg_1);
-        Text.Wrap(module, il, (text, literal));
+        Text.Wrap(module, il, (create, ctor));
         il.Emit(inner.IsVirtual ? OpCodes.Callvirt : OpCodes.Call, inner);
         il.Emit(OpCodes.Ret);
         return bridge;
@@ -567,14 +567,14 @@ internal sealed class Set : BridgeSet
     /// </summary>
     private static MethodDefinition? EmitSendableCtor(ModuleDefinition module, TypeDefinition sendable)
     {
-        (MethodDefinition? text, MethodDefinition? literal) = Text.Literal(module);
+        (MethodDefinition? create, MethodDefinition? ctor) = Text.Literal(module);
         MethodDefinition? inner = null;
-        if (literal != null)
+        if (ctor != null)
         {
             foreach (MethodDefinition constructor in sendable.Methods)
             {
                 if (constructor.IsConstructor && !constructor.IsStatic && constructor.Parameters.Count == 2
-                    && constructor.Parameters[0].ParameterType.FullName == literal.DeclaringType.FullName)
+                    && constructor.Parameters[0].ParameterType.FullName == ctor.DeclaringType.FullName)
                 {
                     inner = constructor;
                 }
@@ -595,7 +595,7 @@ internal sealed class Set : BridgeSet
         ILProcessor il = bridge.Body.GetILProcessor();
         il.Emit(OpCodes.Ldarg_0);
         il.Emit(OpCodes.Ldarg_1);
-        Text.Wrap(module, il, (text, literal));
+        Text.Wrap(module, il, (create, ctor));
         il.Emit(OpCodes.Ldarg_2);
         il.Emit(OpCodes.Call, inner);
         il.Emit(OpCodes.Ret);
@@ -618,14 +618,14 @@ internal sealed class Set : BridgeSet
     }
 
     /// <summary>
-    /// Old writes of Text become set_ResolvableText(literal value). Both the literal method and
+    /// Old writes of Text become set_ResolvableText(literal value). Both the pair and
     /// that one-argument setter must exist.
     /// </summary>
     private static MethodDefinition? EmitSendableSetText(ModuleDefinition module, TypeDefinition sendable)
     {
-        (MethodDefinition? text, MethodDefinition? literal) = Text.Literal(module);
+        (MethodDefinition? create, MethodDefinition? ctor) = Text.Literal(module);
         MethodDefinition? setter = Shapes.Method(sendable, "set_ResolvableText", 1);
-        if (literal == null || setter == null)
+        if (ctor == null || setter == null)
         {
             return null;
         }
@@ -637,7 +637,7 @@ internal sealed class Set : BridgeSet
         ILProcessor il = bridge.Body.GetILProcessor();
         il.Emit(OpCodes.Ldarg_0);
         il.Emit(OpCodes.Ldarg_1);
-        Text.Wrap(module, il, (text, literal));
+        Text.Wrap(module, il, (create, ctor));
         il.Emit(setter.IsVirtual ? OpCodes.Callvirt : OpCodes.Call, setter);
         il.Emit(OpCodes.Ret);
         return Forwards.AsProperty(sendable, bridge);
@@ -649,15 +649,15 @@ internal sealed class Set : BridgeSet
     /// </summary>
     private static MethodDefinition? EmitResponse(ModuleDefinition module, TypeDefinition response)
     {
-        (MethodDefinition? text, MethodDefinition? literal) = Text.Literal(module);
+        (MethodDefinition? create, MethodDefinition? ctor) = Text.Literal(module);
         MethodDefinition? inner = null;
-        if (literal != null)
+        if (ctor != null)
         {
             foreach (MethodDefinition constructor in response.Methods)
             {
                 // The last matching three-parameter constructor with the text type first wins.
                 if (constructor.IsConstructor && !constructor.IsStatic && constructor.Parameters.Count == 3
-                    && constructor.Parameters[0].ParameterType.FullName == literal.DeclaringType.FullName)
+                    && constructor.Parameters[0].ParameterType.FullName == ctor.DeclaringType.FullName)
                 {
                     inner = constructor;
                 }
@@ -681,7 +681,7 @@ internal sealed class Set : BridgeSet
         ILProcessor il = bridge.Body.GetILProcessor();
         il.Emit(OpCodes.Ldarg_0);
         il.Emit(OpCodes.Ldarg_1);
-        Text.Wrap(module, il, (text, literal));
+        Text.Wrap(module, il, (create, ctor));
         il.Emit(OpCodes.Ldarg_2);
         il.Emit(OpCodes.Ldarg_3);
         il.Emit(OpCodes.Call, inner);

@@ -7,26 +7,25 @@
  */
 using Mono.Cecil;
 using Mono.Cecil.Cil;
-using Polyfill;
 
 namespace Polyfill.Bridges.Steps.S0_4_7f12_To_0_4_8f3;
 
 /// <remarks>
 /// The destination replaces a plain <c>Arg.Literal.Create(string)</c> result with a <c>ResolvableText</c>
-/// constructor that takes that <c>Arg</c>, so the constructor is matched against the seed's return type.
+/// constructor that takes that <c>Arg</c>, so the constructor is matched against Create's return type.
 /// </remarks>
 internal static class Text {
     internal static (MethodDefinition, MethodDefinition) Literal(ModuleDefinition module) {
-        var seed = Shapes.Method(Shapes.Nested(module.GetType("Il2CppScheduleOne.Messaging.Arg"), "Literal"), "Create", 1);
+        var create = Shapes.Method(Shapes.Nested(module.GetType("Il2CppScheduleOne.Messaging.Arg"), "Literal"), "Create", 1);
         var type = module.GetType("Il2CppScheduleOne.Messaging.ResolvableText");
-        MethodDefinition model = null;
-        // Create must be static and take a string, or model stays null and the result is default.
+        MethodDefinition constructor = null;
+        // Create must be static and take a string, or constructor stays null and the result is default.
         // If several constructors match, the last one scanned is kept.
-        if (seed is { IsStatic: true } && seed.Parameters[0].ParameterType.MetadataType == MetadataType.String)
+        if (create is { IsStatic: true } && create.Parameters[0].ParameterType.MetadataType == MetadataType.String)
             foreach (var ctor in type?.Methods ?? new Mono.Collections.Generic.Collection<MethodDefinition>())
                 if (ctor.IsConstructor && !ctor.IsStatic && ctor.Parameters.Count == 1)
-                    if (ctor.Parameters[0].ParameterType.FullName == seed.ReturnType.FullName) model = ctor;
-        return model == null ? default : (seed, model);
+                    if (ctor.Parameters[0].ParameterType.FullName == create.ReturnType.FullName) constructor = ctor;
+        return constructor == null ? default : (create, constructor);
     }
 
     /// <summary>
