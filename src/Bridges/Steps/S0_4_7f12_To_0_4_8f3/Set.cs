@@ -472,7 +472,7 @@ internal sealed class Set : BridgeSet
     private static MethodDefinition? EmitDelayed(ModuleDefinition module, TypeDefinition type, string name,
         int oldCount)
     {
-        MethodDefinition? single = null;
+        MethodDefinition? delayed = null;
         foreach (MethodDefinition method in type.Methods)
         {
             if (method.Name == name && !method.IsStatic && method.Parameters.Count == oldCount + 1
@@ -480,28 +480,28 @@ internal sealed class Set : BridgeSet
             {
                 // A second match makes the choice ambiguous, so the whole bridge is refused rather
                 // than picking one.
-                if (single != null)
+                if (delayed != null)
                 {
                     return null;
                 }
 
-                single = method;
+                delayed = method;
             }
         }
 
-        if (single == null)
+        if (delayed == null)
         {
             return null;
         }
 
         MethodDefinition bridge = new(name, MethodAttributes.Public | MethodAttributes.HideBySig,
-            module.ImportReference(single.ReturnType));
+            module.ImportReference(delayed.ReturnType));
         // The parameters are the target's minus the float at index 1: index 0 is copied, then
         // index 2 onward.
-        bridge.Parameters.Add(Copy(module, single.Parameters[0]));
-        for (int i = 2; i < single.Parameters.Count; i++)
+        bridge.Parameters.Add(Copy(module, delayed.Parameters[0]));
+        for (int i = 2; i < delayed.Parameters.Count; i++)
         {
-            bridge.Parameters.Add(Copy(module, single.Parameters[i]));
+            bridge.Parameters.Add(Copy(module, delayed.Parameters[i]));
         }
 
         ILProcessor il = bridge.Body.GetILProcessor();
@@ -515,7 +515,7 @@ internal sealed class Set : BridgeSet
             il.Emit(OpCodes.Ldarg, bridge.Parameters[i]);
         }
 
-        il.Emit(single.IsVirtual ? OpCodes.Callvirt : OpCodes.Call, single);
+        il.Emit(delayed.IsVirtual ? OpCodes.Callvirt : OpCodes.Call, delayed);
         il.Emit(OpCodes.Ret);
         return bridge;
     }
@@ -766,18 +766,18 @@ internal sealed class Set : BridgeSet
     /// </summary>
     private static MethodDefinition? EmitItemSetJson(ModuleDefinition module, TypeDefinition set)
     {
-        MethodDefinition? distant = Shapes.Method(set, "GetJson", 1);
-        if (distant == null || distant.IsStatic || distant.Parameters[0].ParameterType.MetadataType != MetadataType.Boolean)
+        MethodDefinition? inner = Shapes.Method(set, "GetJson", 1);
+        if (inner == null || inner.IsStatic || inner.Parameters[0].ParameterType.MetadataType != MetadataType.Boolean)
         {
             return null;
         }
 
         MethodDefinition bridge = new("GetJSON", MethodAttributes.Public | MethodAttributes.HideBySig,
-            module.ImportReference(distant.ReturnType));
+            module.ImportReference(inner.ReturnType));
         ILProcessor il = bridge.Body.GetILProcessor();
         il.Emit(OpCodes.Ldarg_0);
         il.Emit(OpCodes.Ldc_I4_1);
-        il.Emit(distant.IsVirtual ? OpCodes.Callvirt : OpCodes.Call, distant);
+        il.Emit(inner.IsVirtual ? OpCodes.Callvirt : OpCodes.Call, inner);
         il.Emit(OpCodes.Ret);
         return bridge;
     }
@@ -788,21 +788,21 @@ internal sealed class Set : BridgeSet
     /// </summary>
     private static MethodDefinition? EmitExitToMenu(ModuleDefinition module, TypeDefinition manager)
     {
-        MethodDefinition? distant = null;
+        MethodDefinition? inner = null;
         foreach (MethodDefinition method in manager.Methods)
         {
             // The last instance two-parameter ExitToMenu whose second parameter is a bool wins.
             if (method.Name == "ExitToMenu" && !method.IsStatic && method.Parameters.Count == 2
                 && method.Parameters[1].ParameterType.MetadataType == MetadataType.Boolean)
             {
-                distant = method;
+                inner = method;
             }
         }
 
         // The popup parameter needs the nested MainMenuPopup.Data type from this module. Without
         // it the old signature cannot be written, so no bridge is built.
         TypeDefinition? popup = Shapes.Nested(module.GetType("Il2CppScheduleOne.UI.MainMenu.MainMenuPopup"), "Data");
-        if (distant == null || popup == null)
+        if (inner == null || popup == null)
         {
             return null;
         }
@@ -810,7 +810,7 @@ internal sealed class Set : BridgeSet
         MethodDefinition bridge = new("ExitToMenu", MethodAttributes.Public | MethodAttributes.HideBySig,
             module.TypeSystem.Void);
         bridge.Parameters.Add(new ParameterDefinition("autoLoadSave", ParameterAttributes.None,
-            module.ImportReference(distant.Parameters[0].ParameterType)));
+            module.ImportReference(inner.Parameters[0].ParameterType)));
         bridge.Parameters.Add(new ParameterDefinition("mainMenuPopup", ParameterAttributes.None,
             module.ImportReference(popup)));
         bridge.Parameters.Add(new ParameterDefinition("preventLeaveLobby", ParameterAttributes.None,
@@ -835,7 +835,7 @@ internal sealed class Set : BridgeSet
         // argument is not passed.
         il.Emit(OpCodes.Ldarg_1);
         il.Emit(OpCodes.Ldarg_3);
-        il.Emit(distant.IsVirtual ? OpCodes.Callvirt : OpCodes.Call, distant);
+        il.Emit(inner.IsVirtual ? OpCodes.Callvirt : OpCodes.Call, inner);
         il.Emit(OpCodes.Ret);
         return bridge;
     }
@@ -846,17 +846,17 @@ internal sealed class Set : BridgeSet
     /// </summary>
     private static MethodDefinition? EmitStartGame(ModuleDefinition module, TypeDefinition manager)
     {
-        MethodDefinition? distant = null;
+        MethodDefinition? inner = null;
         foreach (MethodDefinition method in manager.Methods)
         {
             if (method.Name == "StartGame" && !method.IsStatic && method.Parameters.Count == 2
                 && method.Parameters[1].ParameterType.MetadataType == MetadataType.Boolean)
             {
-                distant = method;
+                inner = method;
             }
         }
 
-        if (distant == null)
+        if (inner == null)
         {
             return null;
         }
@@ -867,7 +867,7 @@ internal sealed class Set : BridgeSet
             Parameters =
             {
                 new ParameterDefinition("info", ParameterAttributes.None,
-                    module.ImportReference(distant.Parameters[0].ParameterType)),
+                    module.ImportReference(inner.Parameters[0].ParameterType)),
                 new ParameterDefinition("allowLoadStacking", ParameterAttributes.None,
                     module.TypeSystem.Boolean),
                 new ParameterDefinition("allowSaveBackup", ParameterAttributes.None,
@@ -878,7 +878,7 @@ internal sealed class Set : BridgeSet
         il.Emit(OpCodes.Ldarg_0);
         il.Emit(OpCodes.Ldarg_1);
         il.Emit(OpCodes.Ldc_I4_0);
-        il.Emit(distant.IsVirtual ? OpCodes.Callvirt : OpCodes.Call, distant);
+        il.Emit(inner.IsVirtual ? OpCodes.Callvirt : OpCodes.Call, inner);
         il.Emit(OpCodes.Ret);
         return bridge;
     }
@@ -937,9 +937,9 @@ internal sealed class Set : BridgeSet
         bridge.Body.InitLocals = true;
 
         ILProcessor il = bridge.Body.GetILProcessor();
-        // Both labels are created up front and appended later: stored marks the warning path and
+        // Both labels are created up front and appended later: miss marks the warning path and
         // hit marks the call path.
-        Instruction stored = il.Create(OpCodes.Nop);
+        Instruction miss = il.Create(OpCodes.Nop);
         Instruction hit = il.Create(OpCodes.Ldloc, typed);
         il.Emit(OpCodes.Ldarg_0);
         if (viaService)
@@ -949,7 +949,7 @@ internal sealed class Set : BridgeSet
             Instruction has = il.Create(OpCodes.Callvirt, cast);
             il.Emit(OpCodes.Brtrue, has);
             il.Emit(OpCodes.Pop);
-            il.Emit(OpCodes.Br, stored);
+            il.Emit(OpCodes.Br, miss);
             il.Append(has);
         }
         else
@@ -963,7 +963,7 @@ internal sealed class Set : BridgeSet
         il.Emit(OpCodes.Stloc, typed);
         il.Emit(OpCodes.Ldloc, typed);
         il.Emit(OpCodes.Brtrue, hit);
-        il.Append(stored);
+        il.Append(miss);
         if (!Text.Warn(module, il, $"[Polyfill] {owner.Name}.{name}: the game is not on a Steam lobby, and only " +
             "the Steam lobby keeps lobby data on this game version."))
         {
