@@ -174,10 +174,8 @@ internal sealed class Set : BridgeSet
             Emit = EmitResponse
         };
 
-        foreach (string type in Saveables)
+        foreach (string saveable in Saveables)
         {
-            // Each pair of bridges captures this per-iteration name in its Emit lambda.
-            string saveable = type;
             // An empty void setter taking one bool, so old writes still bind and have no effect.
             yield return Forwards.Empty(saveable, "set_HasChanged", 1, m => m.TypeSystem.Void, NoDirtyFlag,
                 m => m.TypeSystem.Boolean);
